@@ -21,7 +21,6 @@ namespace SurvisionAdapter.Mapping
                 .ForMember(dest => dest.Parameters, opt => opt.MapFrom(src => src.Parameters));
 
 
-            CreateMap<List<AssetParameter>, List<SimpleParameter>>();
             CreateMap<AssetParameter, SimpleParameter>()
                 .ForMember(dest => dest.Key, opt => opt.MapFrom(src => src.Key))
                 .ForMember(dest => dest.Value, opt => opt.MapFrom(src => src.Value != null ? src.Value.ToString() : string.Empty));
