@@ -66,7 +66,7 @@ namespace Braroro.Elvovia.Tests
             using var host = folder.Start(DependencyFactory.Instance, "--AlarmManager:IncomingMessageBrokerTopics:0=alarms");
             Send(Alarm("TD-1"));
 
-            TestFolder.WaitUntil(() => folder.StoredAlarms().Count == 1);
+            TestFolder.WaitUntil(() => folder.StoredAlarms().SingleOrDefault()?.Parameters.Count > 0);
             var stored = folder.StoredAlarms().Single();
             Assert.Equal(("TD-1", "DIAGNOSTIC", (DateTime?)null), (stored.AssociatedAsset, stored.Code, stored.EndTime));
             Assert.Equal(AssetType.TrafficDetector, stored.AssetType);
