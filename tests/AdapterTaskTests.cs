@@ -2,9 +2,11 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using Braroro.Elvovia.TC.Libs.Abstractions.DataPersistence;
 using Braroro.Elvovia.TC.Libs.DataLayer.Alarms;
 using Braroro.Elvovia.TC.Libs.DataModels;
 using Braroro.Elvovia.TC.Libs.Messaging;
+using Braroro.Elvovia.TC.Libs.MicroserviceChassis;
 using Braroro.Elvovia.TC.Libs.StatusMap;
 using Braroro.Elvovia.TC.Omnia.AlarmManagerClient;
 using SurvisionAdapter.Config;
@@ -108,7 +110,7 @@ namespace Braroro.Elvovia.Tests
         public void FlushSendsTheAlarmsGroupedByAssetAndEmptiesTheCache()
         {
             var config = new DiagnosticTaskConfig { AlarmQueue = "alarms" };
-            var failing = new AlarmCache(new FileMessageBroker(new Braroro.Elvovia.TC.Libs.MicroserviceChassis.StubSettings { BrokerFolder = folder.File("assets.json") }), config);
+            var failing = new AlarmCache(new FileMessageBroker(new StubSettings { BrokerFolder = folder.File("assets.json") }), config);
             failing.SetAlarm(new Alarm { AssociatedAsset = "TD-A1" });
             failing.Flush();
             Assert.Single(failing.GetAllCurrentAlarms());
@@ -142,16 +144,17 @@ namespace Braroro.Elvovia.Tests
             TestFolder.WaitUntil(() => folder.Messages("measurements").Count == 2);
             var sent = folder.Messages("measurements").Select(m => string.Join(",", m["Items"].Select(i => $"{(DateTime)i["MeasurementTime"]:mm}/{i["AssociatedAsset"]}={i["Count"]}")));
             Assert.Equal(new[] { "00/TD-A1=2,00/TD-A2=1", "05/TD-A2=1" }, sent);
-            TestFolder.WaitUntil(() => new Braroro.Elvovia.TC.Libs.Abstractions.DataPersistence.JsonFileRepository<Transit>(folder.Settings).GetAll().Count() == 1);
-            Assert.Equal(5, new Braroro.Elvovia.TC.Libs.Abstractions.DataPersistence.JsonFileRepository<Transit>(folder.Settings).GetAll().Single().Id);
+            var repository = new JsonFileRepository<Transit>(folder.Settings);
+            TestFolder.WaitUntil(() => repository.GetAll().Count() == 1);
+            Assert.Equal(5, repository.GetAll().Single().Id);
         }
 
         [Fact]
         public void FailedSendKeepsTheTransits()
         {
             folder.Write("Transit.json", new[] { Transit(1, DateTime.Today, 1, 1) });
-            var repository = new Braroro.Elvovia.TC.Libs.Abstractions.DataPersistence.JsonFileRepository<Transit>(folder.Settings);
-            var broker = new FileMessageBroker(new Braroro.Elvovia.TC.Libs.MicroserviceChassis.StubSettings { BrokerFolder = folder.File("assets.json") });
+            var repository = new JsonFileRepository<Transit>(folder.Settings);
+            var broker = new FileMessageBroker(new StubSettings { BrokerFolder = folder.File("assets.json") });
 
             new TickingRecoveryTask(broker, DetectorsCache(), repository, new MeasurementRecoveryTaskConfig { OutcomingQueue = "measurements" }).Tick();
 
@@ -177,7 +180,7 @@ namespace Braroro.Elvovia.Tests
 
         private class TickingRecoveryTask : MeasurementRecoveryTask
         {
-            public TickingRecoveryTask(IMessageBroker broker, IDetectorsCache cache, Braroro.Elvovia.TC.Libs.Abstractions.DataPersistence.IRepository<Transit> repository, IMeasurementRecoveryTaskConfig config)
+            public TickingRecoveryTask(IMessageBroker broker, IDetectorsCache cache, IRepository<Transit> repository, IMeasurementRecoveryTaskConfig config)
                 : base(broker, cache, repository, config) { }
             public void Tick() => OnTimerElapsed(null);
         }
