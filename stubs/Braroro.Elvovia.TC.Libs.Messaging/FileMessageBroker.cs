@@ -17,6 +17,12 @@ namespace Braroro.Elvovia.TC.Libs.Messaging
     public class FileMessageBroker : IMessageBroker
     {
         private static readonly object writeLock = new object();
+
+        /// <summary>
+        /// The classes a message may name, by class name, looked up once.
+        /// </summary>
+        private static readonly Dictionary<string, Type> messageTypes = typeof(FileMessageBroker).Assembly.GetTypes()
+            .GroupBy(t => t.Name).ToDictionary(g => g.Key, g => g.First());
         private readonly string folder;
         private readonly CancellationTokenSource stop = new CancellationTokenSource();
 
@@ -90,7 +96,7 @@ namespace Braroro.Elvovia.TC.Libs.Messaging
                 try
                 {
                     var envelope = JObject.Parse(line);
-                    var type = typeof(FileMessageBroker).Assembly.GetTypes().FirstOrDefault(t => t.Name == (string)envelope["Type"]);
+                    var type = messageTypes.GetValueOrDefault((string)envelope["Type"] ?? "");
                     if (type == null)
                     {
                         Logger.Warn($"Unknown message type {envelope["Type"]} in {file}");
