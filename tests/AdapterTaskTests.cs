@@ -44,6 +44,11 @@ namespace Braroro.Elvovia.Tests
         private Dictionary<string, int> Statuses() => folder.Messages("status")
             .SelectMany(m => m["Items"]).GroupBy(i => (string)i["AssociatedAsset"]).ToDictionary(g => g.Key, g => (int)g.Last()["Status"]);
 
+        /// <summary>
+        /// A broker whose folder is a file, so every send fails.
+        /// </summary>
+        private FileMessageBroker FailingBroker() => new FileMessageBroker(new StubSettings { BrokerFolder = folder.File("assets.json") });
+
         private IDetectorsCache DetectorsCache() => new DetectorsCache(new FileStatusMap(folder.Settings), new DetectorsCacheConfig { DeviceType = "DetectionUnit" });
 
         private TickingDiagnosticTask DiagnosticTask(IAlarmCache alarmCache, ConcurrentDictionary<string, WellKnownDetectionUnitStatusType> unitStatuses) => new TickingDiagnosticTask(
@@ -110,7 +115,7 @@ namespace Braroro.Elvovia.Tests
         public void FlushSendsTheAlarmsGroupedByAssetAndEmptiesTheCache()
         {
             var config = new DiagnosticTaskConfig { AlarmQueue = "alarms" };
-            var failing = new AlarmCache(new FileMessageBroker(new StubSettings { BrokerFolder = folder.File("assets.json") }), config);
+            var failing = new AlarmCache(FailingBroker(), config);
             failing.SetAlarm(new Alarm { AssociatedAsset = "TD-A1" });
             failing.Flush();
             Assert.Single(failing.GetAllCurrentAlarms());
@@ -154,7 +159,7 @@ namespace Braroro.Elvovia.Tests
         {
             folder.Write("Transit.json", new[] { Transit(1, DateTime.Today, 1, 1) });
             var repository = new JsonFileRepository<Transit>(folder.Settings);
-            var broker = new FileMessageBroker(new StubSettings { BrokerFolder = folder.File("assets.json") });
+            var broker = FailingBroker();
 
             new TickingRecoveryTask(broker, DetectorsCache(), repository, new MeasurementRecoveryTaskConfig { OutcomingQueue = "measurements" }).Tick();
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Braroro.Elvovia.TC.AlarmManager;
 using Braroro.Elvovia.TC.AlarmManager.Config;
@@ -104,24 +103,17 @@ namespace Braroro.Elvovia.Tests
         [Fact]
         public void UnknownAndDisabledAssetsChangeNothingAndAreLogged()
         {
-            var output = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(TextWriter.Synchronized(output));
-            try
+            string output = TestFolder.ConsoleOutput(() =>
             {
                 using var host = folder.Start(DependencyFactory.Instance, "--AlarmManager:IncomingMessageBrokerTopics:0=alarms");
                 Send(Alarm("NOPE"), Alarm("TD-9"));
                 Send(Alarm("TD-1"));
                 TestFolder.WaitUntil(() => folder.StoredAlarms().Count == 1);
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
+            });
 
             Assert.Equal("TD-1", folder.StoredAlarms().Single().AssociatedAsset);
-            Assert.Contains("Asset not found NOPE", output.ToString());
-            Assert.Contains("Asset TD-9 is disabled", output.ToString());
+            Assert.Contains("Asset not found NOPE", output);
+            Assert.Contains("Asset TD-9 is disabled", output);
         }
 
         [Fact]
@@ -137,19 +129,9 @@ namespace Braroro.Elvovia.Tests
         [Fact]
         public void WithoutTopicsTheBrokerIsDisabled()
         {
-            var output = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(TextWriter.Synchronized(output));
-            try
-            {
-                using var host = folder.Start(DependencyFactory.Instance);
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
+            string output = TestFolder.ConsoleOutput(() => folder.Start(DependencyFactory.Instance).Dispose());
 
-            Assert.Contains("Message broker is disabled", output.ToString());
+            Assert.Contains("Message broker is disabled", output);
         }
 
         [Fact]

@@ -85,6 +85,25 @@ namespace Braroro.Elvovia.Tests
             Assert.True(condition());
         }
 
+        /// <summary>
+        /// What the action writes to the console.
+        /// </summary>
+        public static string ConsoleOutput(Action action)
+        {
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(TextWriter.Synchronized(output));
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return output.ToString();
+        }
+
         public void Dispose() => Directory.Delete(Path, true);
     }
 }
