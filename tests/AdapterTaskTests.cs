@@ -71,7 +71,7 @@ namespace Braroro.Elvovia.Tests
             var alarm = folder.StoredAlarms().Single();
             Assert.Equal(("TD-B", "DIAGNOSTIC", "WellKnownTrafficDetectorStatusErrInterfaceDef"), (alarm.AssociatedAsset, alarm.Code, (string)alarm.Parameters.Single(p => p.Key == Details).Value));
 
-            TestFolder.WaitUntil(() => folder.Messages("alarms").Count >= 3);
+            TestFolder.WaitUntil(() => folder.Messages("status").Count >= 15);
             Assert.Single(folder.StoredAlarms());
 
             WriteAssets("127.0.0.1");
@@ -79,12 +79,13 @@ namespace Braroro.Elvovia.Tests
         }
 
         [Fact]
-        public void DeadUnitGivesInterfaceFaultsAndAnAlarm()
+        public void DeadUnitGivesInterfaceFaultsAndOneAlarm()
         {
             var alarmCache = new RecordingAlarmCache();
             var unitStatuses = new ConcurrentDictionary<string, WellKnownDetectionUnitStatusType>();
+            var task = DiagnosticTask(alarmCache, unitStatuses);
 
-            DiagnosticTask(alarmCache, unitStatuses).Tick();
+            task.Tick();
 
             TestFolder.WaitUntil(() => alarmCache.Alarms.Count == 1 && Statuses().Count == 5);
             var alarm = alarmCache.Alarms.Single();
@@ -92,6 +93,12 @@ namespace Braroro.Elvovia.Tests
             Assert.Equal("WellKnownTrafficDetectorStatusErrInterfaceDef", alarm.Parameters.Single(p => p.Key == Details).Value);
             Assert.Equal(WellKnownDetectionUnitStatusType.Dead, unitStatuses["TD-B"]);
             Assert.Equal(WellKnownDetectionUnitStatusType.Running, unitStatuses["TD-A1"]);
+
+            new FileAlarmAgent(folder.Settings).Insert(new AlarmCollection { Items = new List<AssetAlarms> { new AssetAlarms { AssetUid = "TD-B", Alarms = new[] { alarm } } } });
+            alarmCache.Clear();
+            task.Tick();
+            Assert.Equal(10, folder.Messages("status").Count);
+            Assert.Empty(alarmCache.Alarms);
         }
 
         [Fact]
@@ -133,7 +140,7 @@ namespace Braroro.Elvovia.Tests
         private static Transit Transit(int id, DateTime time, int unit, int lane) => new Transit { Id = id, MeasurementTime = time, DetectionUnitId = unit, LaneId = lane, TimeStamp = time };
 
         [Fact]
-        public void RecoverySendsOneMeasurementCollectionPerTimeAndUnitAndDeletesWhatItSent()
+        public void RecoverySendsOneMeasurementCollectionPerTimeAndUnitAndDeletesTheTransits()
         {
             var first = new DateTime(2026, 1, 1, 10, 0, 0);
             var second = first.AddMinutes(5);
@@ -150,8 +157,7 @@ namespace Braroro.Elvovia.Tests
             var sent = folder.Messages("measurements").Select(m => string.Join(",", m["Items"].Select(i => $"{(DateTime)i["MeasurementTime"]:mm}/{i["AssociatedAsset"]}={i["Count"]}")));
             Assert.Equal(new[] { "00/TD-A1=2,00/TD-A2=1", "05/TD-A2=1" }, sent);
             var repository = new JsonFileRepository<Transit>(folder.Settings);
-            TestFolder.WaitUntil(() => repository.GetAll().Count() == 1);
-            Assert.Equal(5, repository.GetAll().Single().Id);
+            TestFolder.WaitUntil(() => !repository.GetAll().Any());
         }
 
         [Fact]

@@ -61,9 +61,7 @@ namespace Braroro.Elvovia.TC.AlarmManager
             if (!(e.Message is AlarmCollection alarms) || alarms.Items.IsNullOrEmpty())
                 return;
 
-            // The second count is the number of assets, not alarms, because Select yields one
-            // sequence per asset.
-            Logger.Debug($"Received {alarms.Items.Count()} asset alarms, tot {alarms.Items.Select(a => a.Alarms).Count()} alarms");
+            Logger.Debug($"Received {alarms.Items.Count()} asset alarms, tot {alarms.Items.Sum(a => a.Alarms?.Count() ?? 0)} alarms");
             Logger.Debug(LogHelper.ToStringLog(alarms.Items) ?? "");
 
             // In forwarding mode the snapshot is inserted as a whole, with no asset lookup and no

@@ -37,15 +37,20 @@ namespace SurvisionAdapter.Logic
             {
                 Task t = await Task.WhenAny(requests);
                 requests.Remove(t);
-                // Finished processing tasks are only dropped from the set; only an accepted
-                // context is dispatched and replaced with a new accept.
+                // Finished processing tasks are only dropped from the set; an accepted context is
+                // dispatched, and every finished accept, failed ones too, is replaced with a new one.
                 if (t is Task<HttpListenerContext>)
                 {
-                    var context = (t as Task<HttpListenerContext>).Result;
-                    requests.Add(processRequestAsync(context));
+                    if (t.IsCompletedSuccessfully)
+                    {
+                        var context = (t as Task<HttpListenerContext>).Result;
+                        requests.Add(processRequestAsync(context));
+                    }
                     requests.Add(httpListener.GetContextAsync());
                 }
             }
+
+            httpListener.Stop();
         }
 
         private static string GetIPAddress()

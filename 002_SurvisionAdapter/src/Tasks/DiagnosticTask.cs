@@ -94,6 +94,7 @@ namespace SurvisionAdapter.Tasks
 
             Logger.Info("Work has been started...");
 
+            var pings = new List<Task>();
             for (var i = 0; i < devices.Length; ++i)
             {
                 Logger.Debug($"[{i + 1}/{devices.Length}] Getting diagnostic info of detection unit {devices[i].Item2.Uid}");
@@ -104,11 +105,12 @@ namespace SurvisionAdapter.Tasks
                 pinger.StatusRetrieved += DetectionUnitStatusRetrieved;
                 // The send is not awaited, so the loop continues while the replies are still
                 // pending.
-                pinger.SendAsync();
+                pings.Add(pinger.SendAsync());
             }
 
-            // This flush runs right after the pings are started. Alarms set by callbacks that
-            // finish later are not part of this flush.
+            // The flush waits for every ping and its callback, so the alarms set in this round
+            // are part of this flush.
+            Task.WaitAll(pings.ToArray());
             alarmCache.Flush();
 
             Logger.Info("Work done.");
@@ -219,9 +221,13 @@ namespace SurvisionAdapter.Tasks
             {
                 CloseAllDiagnosticAlarmsDifferentThanCurrent(asset, status);
 
-                // Stale diagnostic alarms are closed first, and only then is a new one opened. A
-                // healthy detector therefore ends up with no open diagnostic alarm.
-                if (status != WellKnownTrafficDetectorStatusType.WellKnownTrafficDetectorStatusOk)
+                // Stale diagnostic alarms are closed first, and only then is a new one opened, unless
+                // one for the same fault is already open. A healthy detector therefore ends up with
+                // no open diagnostic alarm.
+                if (status != WellKnownTrafficDetectorStatusType.WellKnownTrafficDetectorStatusOk
+                    && !alarmManagerClient.GetAlarmsToCloseCurrentOpenedAlarms(asset.Uid, Clock.Now)
+                        .Any(x => x.Code == DIAGNOSTIC_ALARM_CODE
+                                  && x.Parameters.Any(p => p.Key.Equals(DIAGNOSTIC_ALARM_DETAILS) && p.Value.Equals(WellKnownTrafficDetectorStatusType.WellKnownTrafficDetectorStatusErrInterfaceDef.ToString()))))
                     OpenAlarm(asset, WellKnownTrafficDetectorStatusType.WellKnownTrafficDetectorStatusErrInterfaceDef.ToString());
             }
         }

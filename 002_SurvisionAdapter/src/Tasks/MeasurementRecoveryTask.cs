@@ -17,7 +17,7 @@ namespace SurvisionAdapter.Tasks
 {
     /// <summary>
     /// Periodic job that resends stored transits that were never delivered, and deletes them only
-    /// after a successful send.
+    /// after a successful send or when nothing of them is left to send.
     /// </summary>
     internal class MeasurementRecoveryTask : HostedServiceBase
     {
@@ -80,8 +80,8 @@ namespace SurvisionAdapter.Tasks
                     // still deleted when that send succeeds.
                     var measurementsToSend = detectorsCache.GetNotAggregatedMeasurements(measurementsFiltered, endPeriod, detectionUnitId);
 
-                    // If nothing comes back to send, the stored rows stay and are tried again on
-                    // the next tick.
+                    // If nothing comes back to send, the stored rows are deleted, since no later
+                    // tick would send them either.
                     if (measurementsToSend.Any())
                     {
                         Logger.Info("Sending measures to topic " + config.OutcomingQueue);
@@ -93,6 +93,8 @@ namespace SurvisionAdapter.Tasks
                         if (sendStatus)
                             measurementsFiltered.ForEach(m => transitsRepository.Delete(m));
                     }
+                    else
+                        measurementsFiltered.ForEach(m => transitsRepository.Delete(m));
                 }
             }
         }
