@@ -19,7 +19,7 @@ namespace SurvisionAdapter
             RegisterType<IDetectorsCache, DetectorsCache>();
             RegisterType<IAlarmCache, AlarmCache>();
             RegisterType<ConcurrentDictionary<string, WellKnownDetectionUnitStatusType>, ConcurrentDictionary<string, WellKnownDetectionUnitStatusType>>();
-            this.RegisterConfig<IDiagnostictTaskConfig, DiagnosticTaskConfig>();
+            this.RegisterConfig<IDiagnosticTaskConfig, DiagnosticTaskConfig>();
             this.RegisterConfig<IMeasurementRecoveryTaskConfig, MeasurementRecoveryTaskConfig>();
             this.RegisterConfig<IDetectorsCacheConfig, DetectorsCacheConfig>();
             this.RegisterService<DiagnosticTask>();

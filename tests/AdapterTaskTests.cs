@@ -184,7 +184,7 @@ namespace Braroro.Elvovia.Tests
 
         private class TickingDiagnosticTask : DiagnosticTask
         {
-            public TickingDiagnosticTask(IMessageBroker broker, IDiagnostictTaskConfig config, IDetectorsCache cache, IAlarmManagerClient client, IAlarmCache alarms, ConcurrentDictionary<string, WellKnownDetectionUnitStatusType> statuses)
+            public TickingDiagnosticTask(IMessageBroker broker, IDiagnosticTaskConfig config, IDetectorsCache cache, IAlarmManagerClient client, IAlarmCache alarms, ConcurrentDictionary<string, WellKnownDetectionUnitStatusType> statuses)
                 : base(broker, config, cache, client, alarms, statuses) { }
             public void Tick() => OnTimerElapsed(null);
         }

@@ -66,7 +66,7 @@ namespace Braroro.Elvovia.Tests
             CameraId = " 12 ",
             DetectionDateTime = new DateTime(2026, 1, 1, 0, 0, 0, DateTimeKind.Utc),
             EncryptedPlateRead = "enc-plate",
-            TrnasctionId = "t-1",
+            TransactionId = "t-1",
             Country = "q",
             Coordinates = "1,2,3,4",
             Confidence = 40,
@@ -81,7 +81,7 @@ namespace Braroro.Elvovia.Tests
             Assert.Equal(121767225600L, lpr.Id);
             Assert.True(lpr.IsValidTransaction && lpr.IsValidPlate);
 
-            lpr.TrnasctionId = " ";
+            lpr.TransactionId = " ";
             Assert.False(lpr.IsValidTransaction);
             Assert.True(lpr.IsValidPlate);
 

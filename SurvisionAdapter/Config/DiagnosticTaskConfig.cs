@@ -7,7 +7,7 @@ namespace SurvisionAdapter.Config
     /// Bound from the "DiagnosticTask" section.
     /// </summary>
     [ConfigSection("DiagnosticTask")]
-    public class DiagnosticTaskConfig : IDiagnostictTaskConfig
+    public class DiagnosticTaskConfig : IDiagnosticTaskConfig
     {
         public bool Enabled { get; set; }
 

@@ -77,7 +77,7 @@ namespace SurvisionAdapter.DataModel
                 DetectionDateTime = lpr.DetectionDateTime.ToUniversalTime(),
                 PlateNumber = lpr.EncryptedPlateRead,
                 PlateImage = lpr.EncryptedImageOCR,
-                TransactionId = lpr.TrnasctionId.ToString(),
+                TransactionId = lpr.TransactionId.ToString(),
                 PlateCoordinates = lpr.Coordinates,
                 PlateCountry = lpr.Country.ToPlateCountry()
             };

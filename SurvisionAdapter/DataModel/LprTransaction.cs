@@ -40,7 +40,7 @@ namespace SurvisionAdapter.DataModel
 
         public string Coordinates { get; set; }
 
-        public string TrnasctionId { get; set; }
+        public string TransactionId { get; set; }
 
         public byte[] ImageOCR { get; set; }
 
@@ -62,10 +62,10 @@ namespace SurvisionAdapter.DataModel
         /// DetectionDateTime.ToShortDateString never returns empty, so that check always passes;
         /// validity rests on the three string fields.
         /// </summary>
-        public bool IsValidTransaction => !string.IsNullOrWhiteSpace(CameraId) && !string.IsNullOrWhiteSpace(DetectionDateTime.ToShortDateString()) && !string.IsNullOrWhiteSpace(EncryptedPlateRead) && !string.IsNullOrWhiteSpace(TrnasctionId);
+        public bool IsValidTransaction => !string.IsNullOrWhiteSpace(CameraId) && !string.IsNullOrWhiteSpace(DetectionDateTime.ToShortDateString()) && !string.IsNullOrWhiteSpace(EncryptedPlateRead) && !string.IsNullOrWhiteSpace(TransactionId);
 
         /// <summary>
-        /// Needs only the encrypted plate; CameraId and TrnasctionId are not checked here.
+        /// Needs only the encrypted plate; CameraId and TransactionId are not checked here.
         /// </summary>
         public bool IsValidPlate => !string.IsNullOrWhiteSpace(EncryptedPlateRead) && !string.IsNullOrWhiteSpace(DetectionDateTime.ToShortDateString());
     }

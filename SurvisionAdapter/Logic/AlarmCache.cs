@@ -16,9 +16,9 @@ namespace SurvisionAdapter.Logic
     {
         private readonly List<Alarm> alarms = new List<Alarm>();
         private readonly IMessageBroker messageBroker;
-        private readonly IDiagnostictTaskConfig config;
+        private readonly IDiagnosticTaskConfig config;
 
-        public AlarmCache(IMessageBroker messageBroker, IDiagnostictTaskConfig config)
+        public AlarmCache(IMessageBroker messageBroker, IDiagnosticTaskConfig config)
         {
             this.messageBroker = messageBroker ?? throw new ArgumentNullException(nameof(messageBroker));
             this.config = config ?? throw new ArgumentNullException(nameof(config));

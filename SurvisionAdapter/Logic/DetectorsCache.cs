@@ -70,10 +70,10 @@ namespace SurvisionAdapter.Logic
         /// <summary>
         /// Counts the transits per lane: one measurement for each lane that has a detector of the unit.
         /// </summary>
-        public List<Measurement> GetNotAggregatedMeasurements(List<Transit> measuremets, DateTime endPeriod, int detectionUnitId)
+        public List<Measurement> GetNotAggregatedMeasurements(List<Transit> measurements, DateTime endPeriod, int detectionUnitId)
         {
             var result = new List<Measurement>();
-            foreach (var lane in measuremets.GroupBy(m => m.LaneId))
+            foreach (var lane in measurements.GroupBy(m => m.LaneId))
             {
                 var detector = GetAssociatedDetector(detectionUnitId, lane.Key.ToString());
                 if (detector != null)

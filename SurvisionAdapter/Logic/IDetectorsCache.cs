@@ -28,6 +28,6 @@ namespace SurvisionAdapter.Logic
         /// <summary>
         /// Returns the measurements for the unit that have not yet been aggregated up to endPeriod.
         /// </summary>
-        List<Measurement> GetNotAggregatedMeasurements(List<Transit> measuremets, DateTime endPeriod, int detectionUnitId);
+        List<Measurement> GetNotAggregatedMeasurements(List<Transit> measurements, DateTime endPeriod, int detectionUnitId);
     }
 }

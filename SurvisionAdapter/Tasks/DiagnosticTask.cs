@@ -31,7 +31,7 @@ namespace SurvisionAdapter.Tasks
 
         private readonly IMessageBroker messageBroker;
         private readonly IAlarmCache alarmCache;
-        private readonly IDiagnostictTaskConfig config;
+        private readonly IDiagnosticTaskConfig config;
         private readonly IAlarmManagerClient alarmManagerClient;
         private readonly IDetectorsCache detectorsCache;
 
@@ -39,7 +39,7 @@ namespace SurvisionAdapter.Tasks
         /// Shared map from detector UID to the last status of its detection unit. It is passed in
         /// from outside, so other components can read what this task writes.
         /// </summary>
-        private readonly ConcurrentDictionary<string, WellKnownDetectionUnitStatusType> diagnosticUntDiagnosticCache;
+        private readonly ConcurrentDictionary<string, WellKnownDetectionUnitStatusType> detectionUnitStatusCache;
 
         /// <summary>
         /// Serialises the close-then-open alarm step, because status callbacks from different
@@ -47,13 +47,13 @@ namespace SurvisionAdapter.Tasks
         /// </summary>
         private readonly object locker = new object();
 
-        public DiagnosticTask(IMessageBroker messageBroker, IDiagnostictTaskConfig config, IDetectorsCache detectorsCache, IAlarmManagerClient alarmManagerClient, IAlarmCache alarmCache, ConcurrentDictionary<string, WellKnownDetectionUnitStatusType> diagnosticUntDiagnosticCache)
+        public DiagnosticTask(IMessageBroker messageBroker, IDiagnosticTaskConfig config, IDetectorsCache detectorsCache, IAlarmManagerClient alarmManagerClient, IAlarmCache alarmCache, ConcurrentDictionary<string, WellKnownDetectionUnitStatusType> detectionUnitStatusCache)
         {
             this.messageBroker = messageBroker ?? throw new ArgumentNullException(nameof(messageBroker));
             this.config = config ?? throw new ArgumentNullException(nameof(config));
             this.detectorsCache = detectorsCache ?? throw new ArgumentNullException(nameof(detectorsCache));
 
-            this.diagnosticUntDiagnosticCache = diagnosticUntDiagnosticCache ?? throw new ArgumentNullException(nameof(diagnosticUntDiagnosticCache));
+            this.detectionUnitStatusCache = detectionUnitStatusCache ?? throw new ArgumentNullException(nameof(detectionUnitStatusCache));
 
             this.alarmManagerClient = alarmManagerClient ?? throw new ArgumentNullException(nameof(alarmManagerClient));
 
@@ -137,7 +137,7 @@ namespace SurvisionAdapter.Tasks
                     {
                         // Recorded before the detector status is sent, so the shared map reflects
                         // the unit status even if sending fails.
-                        diagnosticUntDiagnosticCache.AddOrUpdate(detector.Uid, diagnosticDetUnitStatus);
+                        detectionUnitStatusCache.AddOrUpdate(detector.Uid, diagnosticDetUnitStatus);
 
                         WellKnownTrafficDetectorStatusType trafficDetStatus = WellKnownTrafficDetectorStatusType.WellKnownTrafficDetectorStatusErrUnknown;
 

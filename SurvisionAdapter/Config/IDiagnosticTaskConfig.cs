@@ -6,7 +6,7 @@ namespace SurvisionAdapter.Config
     /// <summary>
     /// Settings for the diagnostic task.
     /// </summary>
-    public interface IDiagnostictTaskConfig
+    public interface IDiagnosticTaskConfig
     {
         /// <summary>
         /// Indicates whether this task is enabled
