@@ -58,8 +58,7 @@ namespace SurvisionAdapter.DataModel
             AssetParameter? parameter = parameters.FirstOrDefault(p =>
                 p.Key.Equals("IP_ADDRESS", StringComparison.InvariantCultureIgnoreCase) && p.Value is not null);
 
-            object? value = parameter?.Value;
-            return value?.ToString();
+            return parameter?.Value?.ToString();
         }
 
         public static T ToLprTransaction<T>(this LprTransaction lpr) where T : LprTransactionLite, new()

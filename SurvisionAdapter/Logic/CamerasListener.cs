@@ -24,8 +24,7 @@ namespace SurvisionAdapter.Logic
         {
             // Number of GetContextAsync calls kept pending at once, so up to ten connections can
             // be accepted concurrently.
-            const int 
-                reqNum = 10;
+            const int reqNum = 10;
 
             var requests = new System.Collections.Generic.HashSet<Task>();
             for (int i = 0; i < reqNum; ++i)
@@ -39,11 +38,11 @@ namespace SurvisionAdapter.Logic
                 requests.Remove(t);
                 // Finished processing tasks are only dropped from the set; an accepted context is
                 // dispatched, and every finished accept, failed ones too, is replaced with a new one.
-                if (t is Task<HttpListenerContext>)
+                if (t is Task<HttpListenerContext> accept)
                 {
                     if (t.IsCompletedSuccessfully)
                     {
-                        var context = (t as Task<HttpListenerContext>).Result;
+                        var context = accept.Result;
                         requests.Add(processRequestAsync(context));
                     }
                     requests.Add(httpListener.GetContextAsync());

@@ -97,11 +97,11 @@ namespace SurvisionAdapter.Tasks
             var pings = new List<Task>();
             for (var i = 0; i < devices.Length; ++i)
             {
-                Logger.Debug($"[{i + 1}/{devices.Length}] Getting diagnostic info of detection unit {devices[i].Item2.Uid}");
+                Logger.Debug($"[{i + 1}/{devices.Length}] Getting diagnostic info of detection unit {devices[i].asset.Uid}");
 
                 // Each unit gets its own pinger with a 4000 timeout. Results arrive later through
                 // StatusRetrieved, not in this loop.
-                var pinger = new Pinger(IPAddress.Parse(devices[i].Item1), devices[i].Item2, 4000);
+                var pinger = new Pinger(IPAddress.Parse(devices[i].ipAddress), devices[i].asset, 4000);
                 pinger.StatusRetrieved += DetectionUnitStatusRetrieved;
                 // The send is not awaited, so the loop continues while the replies are still
                 // pending.
